@@ -84,6 +84,16 @@ public class FileUploadTests
         Assert.Equal("0", Sql("select count(*) from FileUplad where iTableRecNo in (61, 62)"));
     }
 
+    [Fact]
+    public void ViewModeListsTheFilesReadOnly()
+    {
+        AddFile("SaleOrder", 71, "只读附件");
+        string html = Get(Sale + "fileType=acc&irecno=71&usetype=view");
+        Assert.Contains("<td>只读附件</td>", html);
+        Assert.DoesNotContain("删除", html);
+        Assert.DoesNotContain("FileUpload1", html);
+    }
+
     // a FileUplad row of the record and its file, where the page keeps it
     static (string Path, string RecNo) AddFile(string table, int irecno, string showName, string imageId = "")
     {

@@ -68,7 +68,7 @@ public partial class Base_FileUpload_FileUpload : System.Web.UI.Page, IPostBackE
 
             if (Request["usetype"] == "view")
             {
-                GridView1.Columns[5].Visible = false;
+                GridView1.Columns[4].Visible = false;
                 Panel1.Visible = false;
             }
 
