@@ -29,3 +29,18 @@ create function isnull(anyelement, anyelement) returns anyelement
 
 create function SCOPE_IDENTITY() returns bigint
     as 'select lastval()' language sql;
+
+-- the files (sPath, below their upload folder) of the uploads of a form and table whose record is no longer in that
+-- table, such as those of a record that was never saved; the record being edited is not among them
+create function SpGetFilePathWithoutData(formId varchar, tableName varchar, recNo varchar)
+    returns table (sPath text) language plpgsql as $$
+begin
+    return query execute format($q$
+        select f.sYearMonth || '/' || f.iFormID || '_' || f.sTableName || '_' || f.iTableRecNo || '_'
+               || case when isnull(f.sImageID, '') <> '' then f.sImageID || '_' else '' end || f.sFileName
+          from FileUplad f
+         where f.iFormID = $1 and lower(f.sTableName) = lower($2) and f.iTableRecNo <> $3
+           and not exists (select 1 from %I t where t.iRecNo = f.iTableRecNo)$q$, lower(tableName))
+        using formId::int, tableName, recNo::int;
+end
+$$;

@@ -94,6 +94,20 @@ public class FileUploadTests
         Assert.DoesNotContain("FileUpload1", html);
     }
 
+    [Fact]
+    public void PictureUploadRemovesTheFilesOfRecordsThatAreGone()
+    {
+        Sql("create table OrphanOrder (iRecNo int); insert into OrphanOrder values (1), (2)");
+        string orphan = AddFile("OrphanOrder", 99, "孤图", "1001_1").Path;
+        string kept = AddFile("OrphanOrder", 1, "留图", "1001_1").Path;
+        string query = "tablename=orphanorder&fileType=image&irecno=2&usetype=";
+        Upload(query + "add", "新图.png", "new.png", "image/png", 8);
+        Assert.True(File.Exists(orphan));
+        Upload(query + "edit", "新图.png", "new.png", "image/png", 8);
+        Assert.False(File.Exists(orphan));
+        Assert.True(File.Exists(kept));
+    }
+
     // a FileUplad row of the record and its file, where the page keeps it
     static (string Path, string RecNo) AddFile(string table, int irecno, string showName, string imageId = "")
     {
