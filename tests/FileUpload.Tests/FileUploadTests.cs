@@ -57,6 +57,16 @@ public class FileUploadTests
         Assert.Contains("src=\"../imageUpload/images/" + YearMonth + "/" + Path.GetFileName(saved) + "\"", html);
         Assert.Contains("iRecNo=\"" + Sql("select iRecNo from FileUplad where sFileShowName='新图.png'") + "\"", html);
         Assert.Contains("alert(\"文件格式不正确\")", Upload(query, "文本.txt", "text.txt", "text/plain", 8));
+
+        // a name without a dot; image IDs with a gap; an attachment of the record stays out of the list
+        AddFile("SaleOrder", 42, "附件42");
+        AddFile("SaleOrder", 42, "图一", "1001_1");
+        string third = AddFile("SaleOrder", 42, "图三", "1001_3").Path;
+        html = Upload(Sale + "fileType=image&irecno=42&usetype=edit", "无点名", "new.png", "image/png", 8);
+        Assert.Contains("<td>无点名</td>", html);
+        Assert.DoesNotContain("附件42", html);
+        Assert.True(File.Exists(third));
+        Assert.Single(Directory.GetFiles(Path.Combine(Src, "Base/imageUpload/images", YearMonth), "1001_SaleOrder_42_1001_4_*_new.png"));
     }
 
     [Fact]
@@ -95,7 +105,7 @@ public class FileUploadTests
     }
 
     [Fact]
-    public void PictureUploadRemovesTheFilesOfRecordsThatAreGone()
+    public void UploadRemovesTheFilesOfRecordsThatAreGone()
     {
         Sql("create table OrphanOrder (iRecNo int); insert into OrphanOrder values (1), (2)");
         string orphan = AddFile("OrphanOrder", 99, "孤图", "1001_1").Path;
@@ -106,6 +116,10 @@ public class FileUploadTests
         Upload(query + "edit", "新图.png", "new.png", "image/png", 8);
         Assert.False(File.Exists(orphan));
         Assert.True(File.Exists(kept));
+
+        string orphanAttachment = AddFile("OrphanOrder", 98, "孤附件").Path;
+        Upload("tablename=orphanorder&fileType=acc&irecno=2&usetype=edit", "新附件", "new.txt", "text/plain", 8);
+        Assert.False(File.Exists(orphanAttachment));
     }
 
     // a FileUplad row of the record and its file, where the page keeps it

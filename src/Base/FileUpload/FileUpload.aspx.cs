@@ -16,6 +16,10 @@ public partial class Base_FileUpload_FileUpload : System.Web.UI.Page, IPostBackE
     protected void Page_Load(object sender, EventArgs e)
     {
         this.SqlDataSource1.ConnectionString = ConfigurationManager.ConnectionStrings["SysBase"].ConnectionString;
+        if (IsPostBack && Request.QueryString["fileType"] != "acc")
+        {
+            SqlDataSource1.SelectCommand += " and isnull(sImageID,'')<>''";
+        }
         if (!IsPostBack)
         {
             string fileType = Request.QueryString["fileType"] == null ? "" : Request.QueryString["fileType"].ToString();
@@ -94,6 +98,11 @@ public partial class Base_FileUpload_FileUpload : System.Web.UI.Page, IPostBackE
                 string tablename = Request["tablename"].ToString();
                 string iformid = Request["iformid"].ToString();
                 string irecno = Request["irecno"].ToString();
+                if (System.IO.Path.GetFileName(iformid + "_" + tablename + "_" + irecno) != iformid + "_" + tablename + "_" + irecno)
+                {
+                    this.ClientScript.RegisterStartupScript(this.GetType(), "", "<script>alert(\"参数不正确\")</script>");
+                    return;
+                }
                 string usetype = Request.QueryString["usetype"] == null ? "view" : Request.QueryString["usetype"].ToString();
                 string fileType = Request.QueryString["fileType"] == null ? "" : Request.QueryString["fileType"].ToString();
 
@@ -108,15 +117,21 @@ public partial class Base_FileUpload_FileUpload : System.Web.UI.Page, IPostBackE
                 if (fileType == "image")
                 {
                     string type = FileUpload1.PostedFile.ContentType.ToLower();
-                    if (!type.Contains("image"))
+                    if (!type.Contains("image") || !new[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp" }.Contains(System.IO.Path.GetExtension(FileUpload1.FileName).ToLower()))
                     {
                         this.ClientScript.RegisterStartupScript(this.GetType(), "", "<script>alert(\"文件格式不正确\")</script>");
                     }
                     else
                     {
                         webRootUrl = Server.MapPath("../imageUpload/images");
-                        string imageName = TextBox1.Text.Substring(0, TextBox1.Text.LastIndexOf("."));
-                        string imageID = iformid + '_' + (GridView1.Rows.Count + 1).ToString();
+                        string imageName = TextBox1.Text.Substring(0, TextBox1.Text.LastIndexOf(".") < 0 ? TextBox1.Text.Length : TextBox1.Text.LastIndexOf("."));
+                        sqlHelper sqlHelper = new sqlHelper(ConfigurationManager.ConnectionStrings["SysBase"].ConnectionString);
+                        int imageNo = GridView1.Rows.Count + 1;
+                        while (sqlHelper.getTableData("select iRecNo from FileUplad where iformid='" + SqlText(iformid) + "' and sTableName='" + SqlText(tablename) + "' and iTableRecNo='" + SqlText(irecno) + "' and sImageID='" + SqlText(iformid + '_' + imageNo) + "'").Rows.Count > 0)
+                        {
+                            imageNo++;
+                        }
+                        string imageID = iformid + '_' + imageNo.ToString();
 
                         StringBuilder sbSql = new StringBuilder();
                         sbSql.Append(" delete from FileUplad where iformid='" + SqlText(iformid) + "' and sTableName='" + SqlText(tablename) + "' and iTableRecNo='" + SqlText(irecno) + "' and sImageID='" + SqlText(imageID) + "'");
@@ -129,7 +144,6 @@ public partial class Base_FileUpload_FileUpload : System.Web.UI.Page, IPostBackE
                         sbSql.Append(" ('" + SqlText(iformid) + "','" + SqlText(tablename) + "','" + SqlText(irecno) + "','" + yueFenShu + "','" + SqlText(newName) + "','" + SqlText(TextBox1.Text) + "','" + SqlText(HttpContext.Current.User.Identity.Name) + "','" + DateTime.Now.ToString() + "','" + SqlText(imageID) + "',0) ");
                         sbSql.Append(" select SCOPE_IDENTITY() as r");
 
-                        sqlHelper sqlHelper = new sqlHelper(ConfigurationManager.ConnectionStrings["SysBase"].ConnectionString);
                         DataTable dt = sqlHelper.getTableData(sbSql.ToString());
 
                         if (!System.IO.Directory.Exists(webRootUrl + "//" + yueFenShu))
@@ -192,10 +206,10 @@ public partial class Base_FileUpload_FileUpload : System.Web.UI.Page, IPostBackE
                     SqlQueryExec sqlEx = new SqlQueryExec(sql);
                     sqlEx.SqlQueryCommQuery(con);
                     GridView1.DataBind();
-                    Response.Redirect(Request.RawUrl);
+                    Response.Redirect(Request.RawUrl, false);
                     ClientScript.RegisterStartupScript(this.GetType(), "", "<script>alert(\"上传成功！\");</script>");
 
-                    if (Request["usetype"].ToString() != "add")
+                    if (usetype != "add")
                     {
                         try
                         {
@@ -242,7 +256,7 @@ public partial class Base_FileUpload_FileUpload : System.Web.UI.Page, IPostBackE
         {
             if (e.Row.RowState == DataControlRowState.Normal || e.Row.RowState == DataControlRowState.Alternate)
             {
-                ((LinkButton)e.Row.Cells[4].Controls[0]).Attributes.Add("onclick", "javascript:return confirm('你确认要删除吗?')");
+                ((LinkButton)e.Row.Cells[4].Controls[0]).Attributes.Add("onclick", "javascript:event.cancelBubble=true;return confirm('你确认要删除吗?')");
                 e.Row.Attributes.Add("style", "cursor:pointer");
                 if (fileType == "image")
                 {
@@ -309,7 +323,7 @@ public partial class Base_FileUpload_FileUpload : System.Web.UI.Page, IPostBackE
                 showImage(int.Parse(eventArgument.Substring(10)));
             }
         }
-        else if (eventArgument.StartsWith("deleteFile:"))
+        else if (eventArgument.StartsWith("deleteFile:") && Request["usetype"] != "view")
         {
             deleteFile(int.Parse(eventArgument.Substring(11)));
         }
@@ -355,7 +369,7 @@ public partial class Base_FileUpload_FileUpload : System.Web.UI.Page, IPostBackE
         {
             string fileType = Request.QueryString["fileType"] == null ? "" : Request.QueryString["fileType"].ToString();
             sqlHelper sqlHelper = new sqlHelper(ConfigurationManager.ConnectionStrings["SysBase"].ConnectionString);
-            DataTable dt = sqlHelper.getTableData("select a.iformid,a.stablename,a.iTableRecNo,a.syearmonth,a.sfilename,a.sFileShowName,b.sName as sUserName,a.sImageID from fileuplad as a,bscdataperson as b where a.irecno='" + iRecNo.ToString() + "' and a.sUserID=b.sCode ");
+            DataTable dt = sqlHelper.getTableData("select a.iformid,a.stablename,a.iTableRecNo,a.syearmonth,a.sfilename,a.sFileShowName,b.sName as sUserName,a.sImageID from fileuplad as a,bscdataperson as b where a.irecno='" + iRecNo.ToString() + "' and a.sUserID=b.sCode and a.iFormID='" + SqlText(Request["iformid"]) + "' and a.sTableName='" + SqlText(Request["tablename"]) + "' and a.iTableRecNo='" + SqlText(Request["irecno"]) + "'");
             if (dt.Rows.Count > 0)
             {
                 if (fileType == "acc")
