@@ -93,8 +93,8 @@ public partial class Base_FileUpload_FileUpload : System.Web.UI.Page, IPostBackE
 
             try
             {
-                string yueFenShu = DateTime.Now.ToString("yyyy-MM");
-                string webRootUrl = Server.MapPath("Files");
+                string yearMonth = DateTime.Now.ToString("yyyy-MM");
+                string uploadFolder = Server.MapPath("Files");
                 string tablename = Request["tablename"].ToString();
                 string iformid = Request["iformid"].ToString();
                 string irecno = Request["irecno"].ToString();
@@ -106,11 +106,11 @@ public partial class Base_FileUpload_FileUpload : System.Web.UI.Page, IPostBackE
                 string usetype = Request.QueryString["usetype"] == null ? "view" : Request.QueryString["usetype"].ToString();
                 string fileType = Request.QueryString["fileType"] == null ? "" : Request.QueryString["fileType"].ToString();
 
-                int i = FileUpload1.PostedFile.ContentLength;
-                int j = Request["filesize"] == null ? 4 : int.Parse(Request["filesize"].ToString());
-                if (i > (1048576 * j))
+                int fileLength = FileUpload1.PostedFile.ContentLength;
+                int maxFileSize = Request["filesize"] == null ? 4 : int.Parse(Request["filesize"].ToString());
+                if (fileLength > (1048576 * maxFileSize))
                 {
-                    this.ClientScript.RegisterStartupScript(this.GetType(), "", "<script>alert(\"文件太大，不能超过" + j.ToString() + "M\")</script>");
+                    this.ClientScript.RegisterStartupScript(this.GetType(), "", "<script>alert(\"文件太大，不能超过" + maxFileSize.ToString() + "M\")</script>");
                     return;
                 }
 
@@ -123,7 +123,7 @@ public partial class Base_FileUpload_FileUpload : System.Web.UI.Page, IPostBackE
                     }
                     else
                     {
-                        webRootUrl = Server.MapPath("../imageUpload/images");
+                        uploadFolder = Server.MapPath("../imageUpload/images");
                         string imageName = TextBox1.Text.Substring(0, TextBox1.Text.LastIndexOf(".") < 0 ? TextBox1.Text.Length : TextBox1.Text.LastIndexOf("."));
                         sqlHelper sqlHelper = new sqlHelper(ConfigurationManager.ConnectionStrings["SysBase"].ConnectionString);
                         int imageNo = GridView1.Rows.Count + 1;
@@ -138,21 +138,21 @@ public partial class Base_FileUpload_FileUpload : System.Web.UI.Page, IPostBackE
                         sbSql.Append(" insert into FileUplad (iFormID,sTableName,iTableRecNo,sYearMonth,sFileName,sFileShowName,sUserID,dInputDate,sImageID,iType) values ");
 
                         DateTime aDateTime = DateTime.Now;
-                        string f_t = aDateTime.ToString("yyyyMMddHHmmss_ffff", DateTimeFormatInfo.InvariantInfo);
-                        string newName = f_t + "_" + FileUpload1.FileName;
+                        string timeStamp = aDateTime.ToString("yyyyMMddHHmmss_ffff", DateTimeFormatInfo.InvariantInfo);
+                        string newName = timeStamp + "_" + FileUpload1.FileName;
 
-                        sbSql.Append(" ('" + SqlText(iformid) + "','" + SqlText(tablename) + "','" + SqlText(irecno) + "','" + yueFenShu + "','" + SqlText(newName) + "','" + SqlText(TextBox1.Text) + "','" + SqlText(HttpContext.Current.User.Identity.Name) + "','" + DateTime.Now.ToString() + "','" + SqlText(imageID) + "',0) ");
+                        sbSql.Append(" ('" + SqlText(iformid) + "','" + SqlText(tablename) + "','" + SqlText(irecno) + "','" + yearMonth + "','" + SqlText(newName) + "','" + SqlText(TextBox1.Text) + "','" + SqlText(HttpContext.Current.User.Identity.Name) + "','" + DateTime.Now.ToString() + "','" + SqlText(imageID) + "',0) ");
                         sbSql.Append(" select SCOPE_IDENTITY() as r");
 
                         DataTable dt = sqlHelper.getTableData(sbSql.ToString());
 
-                        if (!System.IO.Directory.Exists(webRootUrl + "//" + yueFenShu))
+                        if (!System.IO.Directory.Exists(uploadFolder + "//" + yearMonth))
                         {
-                            System.IO.Directory.CreateDirectory(webRootUrl + "//" + yueFenShu);
+                            System.IO.Directory.CreateDirectory(uploadFolder + "//" + yearMonth);
                         }
-                        FileUpload1.SaveAs(webRootUrl + "//" + yueFenShu + "//" + iformid + "_" + tablename + "_" + irecno + "_" + imageID + "_" + newName);
+                        FileUpload1.SaveAs(uploadFolder + "//" + yearMonth + "//" + iformid + "_" + tablename + "_" + irecno + "_" + imageID + "_" + newName);
 
-                        Image1.ImageUrl = "../imageUpload/images/" + yueFenShu + "/" + iformid + "_" + tablename + "_" + irecno + "_" + imageID + "_" + newName;
+                        Image1.ImageUrl = "../imageUpload/images/" + yearMonth + "/" + iformid + "_" + tablename + "_" + irecno + "_" + imageID + "_" + newName;
                         Image1.Attributes.Add("iTableRecNo", irecno);
                         Image1.Attributes["iRecNo"] = dt.Rows[0][0].ToString();
                         Image1.Attributes.Add("tablename", tablename);
@@ -189,20 +189,20 @@ public partial class Base_FileUpload_FileUpload : System.Web.UI.Page, IPostBackE
                 }
                 else
                 {
-                    if (!System.IO.Directory.Exists(webRootUrl + "//" + yueFenShu))
+                    if (!System.IO.Directory.Exists(uploadFolder + "//" + yearMonth))
                     {
-                        System.IO.Directory.CreateDirectory(webRootUrl + "//" + yueFenShu);
+                        System.IO.Directory.CreateDirectory(uploadFolder + "//" + yearMonth);
                     }
 
                     DateTime aDateTime = DateTime.Now;
-                    string f_t = aDateTime.ToString("yyyyMMddHHmmss_ffff", DateTimeFormatInfo.InvariantInfo);
-                    string newName = f_t + "_" + FileUpload1.FileName;
+                    string timeStamp = aDateTime.ToString("yyyyMMddHHmmss_ffff", DateTimeFormatInfo.InvariantInfo);
+                    string newName = timeStamp + "_" + FileUpload1.FileName;
                     string ftext = TextBox1.Text;
 
-                    FileUpload1.SaveAs(webRootUrl + "//" + yueFenShu + "//" + iformid + "_" + tablename + "_" + irecno + "_" + newName);
+                    FileUpload1.SaveAs(uploadFolder + "//" + yearMonth + "//" + iformid + "_" + tablename + "_" + irecno + "_" + newName);
                     string con = ConfigurationManager.ConnectionStrings["SysBase"].ConnectionString;
 
-                    string sql = "insert into FileUplad (iFormID,sTableName,iTableRecNo,sYearMonth,sFileName,sFileShowName,sUserID,dInputDate,iType) values ('" + SqlText(iformid) + "','" + SqlText(tablename) + "','" + SqlText(irecno) + "','" + yueFenShu + "','" + SqlText(newName) + "','" + SqlText(ftext) + "','" + SqlText(HttpContext.Current.User.Identity.Name) + "','" + DateTime.Now + "',0)";
+                    string sql = "insert into FileUplad (iFormID,sTableName,iTableRecNo,sYearMonth,sFileName,sFileShowName,sUserID,dInputDate,iType) values ('" + SqlText(iformid) + "','" + SqlText(tablename) + "','" + SqlText(irecno) + "','" + yearMonth + "','" + SqlText(newName) + "','" + SqlText(ftext) + "','" + SqlText(HttpContext.Current.User.Identity.Name) + "','" + DateTime.Now + "',0)";
                     SqlQueryExec sqlEx = new SqlQueryExec(sql);
                     sqlEx.SqlQueryCommQuery(con);
                     GridView1.DataBind();
@@ -285,8 +285,8 @@ public partial class Base_FileUpload_FileUpload : System.Web.UI.Page, IPostBackE
                 {
                     if (fileType == "acc")
                     {
-                        string webRootUrl = Server.MapPath("Files");
-                        string delfile = webRootUrl + "//" + dt.Rows[0]["syearmonth"].ToString() + "//" + dt.Rows[0]["iformid"].ToString() + "_" + dt.Rows[0]["stablename"].ToString() + "_" + dt.Rows[0]["iTableRecNo"].ToString() + "_" + dt.Rows[0]["sfilename"].ToString();
+                        string uploadFolder = Server.MapPath("Files");
+                        string delfile = uploadFolder + "//" + dt.Rows[0]["syearmonth"].ToString() + "//" + dt.Rows[0]["iformid"].ToString() + "_" + dt.Rows[0]["stablename"].ToString() + "_" + dt.Rows[0]["iTableRecNo"].ToString() + "_" + dt.Rows[0]["sfilename"].ToString();
                         if (System.IO.File.Exists(delfile))
                         {
                             System.IO.File.Delete(delfile);
@@ -294,8 +294,8 @@ public partial class Base_FileUpload_FileUpload : System.Web.UI.Page, IPostBackE
                     }
                     else
                     {
-                        string webRootUrl = Server.MapPath("../imageUpload/images");
-                        string delfile = webRootUrl + "//" + dt.Rows[0]["syearmonth"].ToString() + "//" + dt.Rows[0]["iformid"].ToString() + "_" + dt.Rows[0]["stablename"].ToString() + "_" + dt.Rows[0]["iTableRecNo"].ToString() + "_" + dt.Rows[0]["sImageID"].ToString() + "_" + dt.Rows[0]["sfilename"].ToString();
+                        string uploadFolder = Server.MapPath("../imageUpload/images");
+                        string delfile = uploadFolder + "//" + dt.Rows[0]["syearmonth"].ToString() + "//" + dt.Rows[0]["iformid"].ToString() + "_" + dt.Rows[0]["stablename"].ToString() + "_" + dt.Rows[0]["iTableRecNo"].ToString() + "_" + dt.Rows[0]["sImageID"].ToString() + "_" + dt.Rows[0]["sfilename"].ToString();
                         if (System.IO.File.Exists(delfile))
                         {
                             System.IO.File.Delete(delfile);
@@ -374,8 +374,8 @@ public partial class Base_FileUpload_FileUpload : System.Web.UI.Page, IPostBackE
             {
                 if (fileType == "acc")
                 {
-                    string webRootUrl = Server.MapPath("Files");
-                    string delfile = webRootUrl + "//" + dt.Rows[0]["syearmonth"].ToString() + "//" + dt.Rows[0]["iformid"].ToString() + "_" + dt.Rows[0]["stablename"].ToString() + "_" + dt.Rows[0]["iTableRecNo"].ToString() + "_" + dt.Rows[0]["sfilename"].ToString();
+                    string uploadFolder = Server.MapPath("Files");
+                    string delfile = uploadFolder + "//" + dt.Rows[0]["syearmonth"].ToString() + "//" + dt.Rows[0]["iformid"].ToString() + "_" + dt.Rows[0]["stablename"].ToString() + "_" + dt.Rows[0]["iTableRecNo"].ToString() + "_" + dt.Rows[0]["sfilename"].ToString();
                     if (System.IO.File.Exists(delfile))
                     {
                         System.IO.File.Delete(delfile);
@@ -383,8 +383,8 @@ public partial class Base_FileUpload_FileUpload : System.Web.UI.Page, IPostBackE
                 }
                 else
                 {
-                    string webRootUrl = Server.MapPath("../imageUpload/images");
-                    string delfile = webRootUrl + "//" + dt.Rows[0]["syearmonth"].ToString() + "//" + dt.Rows[0]["iformid"].ToString() + "_" + dt.Rows[0]["stablename"].ToString() + "_" + dt.Rows[0]["iTableRecNo"].ToString() + "_" + dt.Rows[0]["sImageID"].ToString() + "_" + dt.Rows[0]["sfilename"].ToString();
+                    string uploadFolder = Server.MapPath("../imageUpload/images");
+                    string delfile = uploadFolder + "//" + dt.Rows[0]["syearmonth"].ToString() + "//" + dt.Rows[0]["iformid"].ToString() + "_" + dt.Rows[0]["stablename"].ToString() + "_" + dt.Rows[0]["iTableRecNo"].ToString() + "_" + dt.Rows[0]["sImageID"].ToString() + "_" + dt.Rows[0]["sfilename"].ToString();
                     if (System.IO.File.Exists(delfile))
                     {
                         System.IO.File.Delete(delfile);
