@@ -37,9 +37,7 @@ public partial class Base_FileUpload_FileUpload : System.Web.UI.Page, IPostBackE
             }
             else
             {
-                string selectCommand = SqlDataSource1.SelectCommand;
-                selectCommand += " and isnull(sImageID,'')<>''";
-                SqlDataSource1.SelectCommand = selectCommand;
+                SqlDataSource1.SelectCommand += " and isnull(sImageID,'')<>''";
                 SqlDataSource1.DataBind();
 
                 labFileTypeName.Text = "图片名称";
@@ -137,8 +135,7 @@ public partial class Base_FileUpload_FileUpload : System.Web.UI.Page, IPostBackE
                         sbSql.Append(" delete from FileUplad where iformid='" + SqlText(iformid) + "' and sTableName='" + SqlText(tablename) + "' and iTableRecNo='" + SqlText(irecno) + "' and sImageID='" + SqlText(imageID) + "'");
                         sbSql.Append(" insert into FileUplad (iFormID,sTableName,iTableRecNo,sYearMonth,sFileName,sFileShowName,sUserID,dInputDate,sImageID,iType) values ");
 
-                        DateTime aDateTime = DateTime.Now;
-                        string timeStamp = aDateTime.ToString("yyyyMMddHHmmss_ffff", DateTimeFormatInfo.InvariantInfo);
+                        string timeStamp = DateTime.Now.ToString("yyyyMMddHHmmss_ffff", DateTimeFormatInfo.InvariantInfo);
                         string newName = timeStamp + "_" + FileUpload1.FileName;
 
                         sbSql.Append(" ('" + SqlText(iformid) + "','" + SqlText(tablename) + "','" + SqlText(irecno) + "','" + yearMonth + "','" + SqlText(newName) + "','" + SqlText(TextBox1.Text) + "','" + SqlText(HttpContext.Current.User.Identity.Name) + "','" + DateTime.Now.ToString() + "','" + SqlText(imageID) + "',0) ");
@@ -194,15 +191,13 @@ public partial class Base_FileUpload_FileUpload : System.Web.UI.Page, IPostBackE
                         System.IO.Directory.CreateDirectory(uploadFolder + "//" + yearMonth);
                     }
 
-                    DateTime aDateTime = DateTime.Now;
-                    string timeStamp = aDateTime.ToString("yyyyMMddHHmmss_ffff", DateTimeFormatInfo.InvariantInfo);
+                    string timeStamp = DateTime.Now.ToString("yyyyMMddHHmmss_ffff", DateTimeFormatInfo.InvariantInfo);
                     string newName = timeStamp + "_" + FileUpload1.FileName;
-                    string ftext = TextBox1.Text;
 
                     FileUpload1.SaveAs(uploadFolder + "//" + yearMonth + "//" + iformid + "_" + tablename + "_" + irecno + "_" + newName);
                     string con = ConfigurationManager.ConnectionStrings["SysBase"].ConnectionString;
 
-                    string sql = "insert into FileUplad (iFormID,sTableName,iTableRecNo,sYearMonth,sFileName,sFileShowName,sUserID,dInputDate,iType) values ('" + SqlText(iformid) + "','" + SqlText(tablename) + "','" + SqlText(irecno) + "','" + yearMonth + "','" + SqlText(newName) + "','" + SqlText(ftext) + "','" + SqlText(HttpContext.Current.User.Identity.Name) + "','" + DateTime.Now + "',0)";
+                    string sql = "insert into FileUplad (iFormID,sTableName,iTableRecNo,sYearMonth,sFileName,sFileShowName,sUserID,dInputDate,iType) values ('" + SqlText(iformid) + "','" + SqlText(tablename) + "','" + SqlText(irecno) + "','" + yearMonth + "','" + SqlText(newName) + "','" + SqlText(TextBox1.Text) + "','" + SqlText(HttpContext.Current.User.Identity.Name) + "','" + DateTime.Now + "',0)";
                     SqlQueryExec sqlEx = new SqlQueryExec(sql);
                     sqlEx.SqlQueryCommQuery(con);
                     GridView1.DataBind();
@@ -266,8 +261,7 @@ public partial class Base_FileUpload_FileUpload : System.Web.UI.Page, IPostBackE
         }
         if (e.Row.RowIndex != -1)
         {
-            int rowIndex = e.Row.RowIndex + 1;
-            e.Row.Cells[0].Text = rowIndex.ToString();
+            e.Row.Cells[0].Text = (e.Row.RowIndex + 1).ToString();
         }
     }
 
